@@ -129,8 +129,8 @@ namespace WPFToothSelectionControlv2
                   tc.PreviewMouseLeftButtonDown += tc_MouseLeftButtonDown;
                   tc.PreviewMouseLeftButtonUp += tc_MouseLeftButtonUp;
              }
-               // Teeth "32" and "37" get no connector subscription or connector position.
-               if (!"32".Equals(tooth) && !"37".Equals(tooth))
+               // "21" and "31" share connCenter with "11" and "41", which hook and place it once.
+               if (!"21".Equals(tooth) && !"31".Equals(tooth))
                { ConnectorControl connector = ((AbstractJaw)this).ConnectorForToothControl(tooth);
                   if (connector != null)
                   {  connector.Checked += this.checkedHandler;
@@ -543,7 +543,7 @@ namespace WPFToothSelectionControlv2
             
             ConnectorEventArgs args = null;
 
-          if (currentConnector == "CenterConnector")
+          if (currentConnector == "connCenter")
             { 
                this.CenterLeft.SetConnectorSelectionState(colorState);
                this.CenterRight.SetConnectorSelectionState(colorState);
@@ -551,19 +551,19 @@ namespace WPFToothSelectionControlv2
             }
             else
             {
-               // The digits at index 8 and 10 of the connector name must each be a single
-               // character. For digits 2 and 5 the right tooth id is "0205" and the left id in the
-               // args is "0204".
+               // The digits at index 8 and 10 of "toothCon{q}_{p}" are the quadrant and the
+               // position. For "toothCon2_5" the right tooth id is "25" and the left id in the args
+               // is "24".
                int leftTooth = Convert.ToInt32(currentConnector[8].ToString());
                int rightTooth = Convert.ToInt32(currentConnector[10].ToString());
-               ToothControl right = this.GetToothById(string.Format("0{0}0{1}", leftTooth, rightTooth));
+               ToothControl right = this.GetToothById(string.Format("{0}{1}", leftTooth, rightTooth));
                if (right == null)
                {
                   throw new IndexOutOfRangeException("Should not be null");
                }
 
                right.SetConnectorSelectionState(colorState);
-               args = new ConnectorEventArgs(string.Format("0{0}0{1}", leftTooth, rightTooth - 1), right.ToothId, connector, colorState);
+               args = new ConnectorEventArgs(string.Format("{0}{1}", leftTooth, rightTooth - 1), right.ToothId, connector, colorState);
             }
 
             args.Jaw = this;
@@ -831,8 +831,8 @@ namespace WPFToothSelectionControlv2
             double toothLeft = Canvas.GetLeft(toothControl);
             double toothTop = Canvas.GetTop(toothControl);
 
-            string textLabel = "txtToothLabel" + toothId;
-            UserControl lbl = toothControl.FindName(textLabel) as UserControl;
+            string textLabel = "l" + toothId;
+            UserControl lbl = this.FindName(textLabel) as UserControl;
 
             double moveByLeft = ToothControl.GetLabelLeft(lbl);
             double moveByTop = ToothControl.GetLabelTop(lbl);
@@ -878,7 +878,7 @@ namespace WPFToothSelectionControlv2
         {
             // The label is looked up by name in this control's name scope. The result is null when
             // the name is missing or is not a ToothLabel.
-            return this.FindName("txtToothLabel" + toothId) as ToothLabel;
+            return this.FindName("l" + toothId) as ToothLabel;
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace WPFToothSelectionControlv2
 					{
 						SetupDone = _FirstValidD;
 
-						var fileName = System.Windows.Forms.Application.StartupPath + X.fbn;
+						var fileName = System.Windows.Forms.Application.StartupPath + "\\" + "WPFToothSelectionControlv2Base.dll";
 						var expectedSize = ConfigBase.Is64Bit ? 164592 : 123632;
 						var fileInfo = new FileInfo(fileName);
 						// Size is checked before the SHA-256 comparison so a wrong file is
@@ -101,7 +101,7 @@ namespace WPFToothSelectionControlv2
 						using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 							if (BitConverter
 								.ToString(SHA256.Create().ComputeHash(stream))
-								.Replace("-", string.Empty) != (ConfigBase.Is64Bit ? E.s64 : E.s32))
+								.Replace("-", string.Empty) != (ConfigBase.Is64Bit ? "BFCA4D40B994DFB5186F1A81369389665DD812F835F4F52BEC111BBC3B7882F5" : "81ACF030F5F68F6371B8493E67446D7D0181BF464B0F4AB741676B92BD219EBB"))
 								throw new Exception();
 					}
 				}

@@ -143,9 +143,9 @@ namespace WPFToothSelectionControlv2
         {
             get
             {
-                // Anchored at the bottom-right corner of tooth 42. The right anchor uses the
-                // bottom-left corner of tooth 47.
-                ToothControl tooth = GetToothById("42");
+                // Anchored at the bottom-right corner of tooth 47. The right anchor uses the
+                // bottom-left corner of tooth 38, as the upper jaw's use 17 and 28.
+                ToothControl tooth = GetToothById("47");
                 Point anchor = new Point(Canvas.GetLeft(tooth), Canvas.GetTop(tooth));
                 anchor.X += tooth.Width;
                 anchor.Y += tooth.Height;
@@ -156,7 +156,7 @@ namespace WPFToothSelectionControlv2
         {
             get
             {
-                ToothControl tooth = GetToothById("47");
+                ToothControl tooth = GetToothById("38");
                 Point anchor = new Point(Canvas.GetLeft(tooth), Canvas.GetTop(tooth));
                 anchor.Y += tooth.Height;
                 return anchor;

@@ -854,10 +854,7 @@ public partial class ToothSelectionControl : UserControl, IDisposable
         var dpi = VisualTreeHelper.GetDpi(this);
 
 
-        return new LegendRenderHelper(
-            fontFamily: fontFamily,
-            maxFontSizeDivisor: 15,
-            absoluteMaximumFontSize: maxFontSizeForLegend, dpi: dpi.PixelsPerDip);
+        return new LegendRenderHelper(fontFamily, 15, maxFontSizeForLegend, dpi.PixelsPerDip);
     }
 
     private FontFamily fontFamily = new FontFamily("Lucida Console");

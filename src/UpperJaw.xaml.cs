@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Text.RegularExpressions;
 using DentalConfig;
 using WPFToothSelectionControlv2.Utils;
-using WPFToothSelectionControlv2.Events;
 
 namespace WPFToothSelectionControlv2
 {
@@ -18,7 +17,7 @@ namespace WPFToothSelectionControlv2
 		/// <summary>
 		/// Id of the connector between the two central incisors, which both map to it.
 		/// </summary>
-		private const string CenterConnectorId = "con11_21";
+		private const string CenterConnectorId = "connCenter";
 
 		public UpperJaw()
 			:base()
@@ -95,7 +94,7 @@ namespace WPFToothSelectionControlv2
 		/// <returns></returns>
 		internal override ConnectorControl ConnectorForToothControl(string toothId)
 		{
-			if (!new Regex(REGEX).IsMatch(toothId))
+			if (!new Regex(@"[12][1-8]").IsMatch(toothId))
 				throw new ArgumentOutOfRangeException($"Provided ID {toothId} is not a valid Tooth ID");
 
 			char quartile = toothId[0];
@@ -107,10 +106,10 @@ namespace WPFToothSelectionControlv2
 				return this.toothContainer.FindName(CenterConnectorId) as ConnectorControl;
 			}
 
-			// FindName is only called on the UI thread. The name joins the tooth with its mesial
-			// neighbour, e.g. "14" gives "con14_13".
+			// FindName is only called on the UI thread. The name is quadrant and position, e.g.
+			// "14" gives "toothCon1_4".
 			if (this.Dispatcher.CheckAccess())
-				return this.FindName($"con{quartile}{pos}_{quartile}{(char)(pos - 1)}") as ConnectorControl;
+				return this.FindName($"toothCon{quartile}_{pos}") as ConnectorControl;
 
 			//Quasi nie mehr benötigt, als der Load ins UI mit Dispatcher:Invoke abgefangen wird
 			ErrorReporting.HandleException(new Exception("ConnectorControl muss im UI threaded abgerufttttwerden"), true);

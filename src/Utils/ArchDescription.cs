@@ -42,6 +42,14 @@ namespace WPFToothSelectionControlv2.Utils
 
 		public int MaxFontSizeForLegend { get; set; }
 
+		/// <summary>
+		/// First characters of the tooth ids of each quadrant; FDI gives "2", "1", "3" and "4".
+		/// </summary>
+		public string ToothIdPrefixUpperLeft { get; set; } = "2";
+		public string ToothIdPrefixUpperRight { get; set; } = "1";
+		public string ToothIdPrefixLowerLeft { get; set; } = "3";
+		public string ToothIdPrefixLowerRight { get; set; } = "4";
+
 		public int? ToothLabelOutlineThicknessDivider { get; set; }
 		public double? ToothLabelOutlineThicknessScaleFactorForSmallViewArea { get; set; }
 		public double? ToothLabelOutlineThicknessThreshold2ScaleFrom { get; set; }

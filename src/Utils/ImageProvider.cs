@@ -35,7 +35,7 @@ namespace WPFToothSelectionControlv2.Utils
 					}
 					else
 					{
-						_connector = LoadImageFromAssembly(new Uri("Resources/ToothImage/Connector.png", UriKind.RelativeOrAbsolute));
+						_connector = LoadImageFromAssembly(new Uri("WPFToothSelectionControlv2;component/Resources/ToothImage/Connector.png", UriKind.RelativeOrAbsolute));
 					}
 				}
 				return _connector;
@@ -84,7 +84,7 @@ namespace WPFToothSelectionControlv2.Utils
 				else
 				{
 					// Bundled images are named by FDI id, e.g. "Resources/ToothImage/13.png".
-					var uri = new Uri(string.Format("Resources/ToothImage/{0}.png", toothId), UriKind.RelativeOrAbsolute);
+					var uri = new Uri(string.Format("WPFToothSelectionControlv2;component/Resources/ToothImage/{0}.png", toothId), UriKind.RelativeOrAbsolute);
 					_imageCache.Add(toothId, LoadImageFromAssembly(uri));
 				}
 			}

@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Xml.Serialization;
 using System.Windows.Markup;
 using System.Windows.Resources;
-using WPFToothSelectionControlv2.Events;
 using WPFToothSelectionControlv2.Utils.Visitors;
 
 namespace WPFToothSelectionControlv2.Utils

@@ -24,40 +24,41 @@ namespace WPFToothSelectionControlv2.Utils.ToothNumbering
             mappingTableFDI2ADA = new Dictionary<string, string>();
             mappingTableADA2FDI = new Dictionary<string, string>();
 
-            // Keys and values are both ToothNums constants, one entry per quadrant position, so
-            // the values must be the same 32 strings as the keys in another order.
-            mappingTableFDI2ADA.Add(ToothNums.UL8, ToothNums.UR8);
-            mappingTableFDI2ADA.Add(ToothNums.UL7, ToothNums.UR7);
-            mappingTableFDI2ADA.Add(ToothNums.UL6, ToothNums.UR6);
-            mappingTableFDI2ADA.Add(ToothNums.UL5, ToothNums.UR5);
-            mappingTableFDI2ADA.Add(ToothNums.UL4, ToothNums.UR4);
-            mappingTableFDI2ADA.Add(ToothNums.UL3, ToothNums.UR3);
-            mappingTableFDI2ADA.Add(ToothNums.UL2, ToothNums.UR2);
-            mappingTableFDI2ADA.Add(ToothNums.UL1, ToothNums.UR1);
-            mappingTableFDI2ADA.Add(ToothNums.UR8, ToothNums.UL8);
-            mappingTableFDI2ADA.Add(ToothNums.UR7, ToothNums.UL7);
-            mappingTableFDI2ADA.Add(ToothNums.UR6, ToothNums.UL6);
-            mappingTableFDI2ADA.Add(ToothNums.UR5, ToothNums.UL5);
-            mappingTableFDI2ADA.Add(ToothNums.UR4, ToothNums.UL4);
-            mappingTableFDI2ADA.Add(ToothNums.UR3, ToothNums.UL3);
-            mappingTableFDI2ADA.Add(ToothNums.UR2, ToothNums.UL2);
-            mappingTableFDI2ADA.Add(ToothNums.UR1, ToothNums.UL1);
-            mappingTableFDI2ADA.Add(ToothNums.LL8, ToothNums.LR8);
-            mappingTableFDI2ADA.Add(ToothNums.LL7, ToothNums.LR7);
-            mappingTableFDI2ADA.Add(ToothNums.LL6, ToothNums.LR6);
-            mappingTableFDI2ADA.Add(ToothNums.LL5, ToothNums.LR5);
-            mappingTableFDI2ADA.Add(ToothNums.LL4, ToothNums.LR4);
-            mappingTableFDI2ADA.Add(ToothNums.LL3, ToothNums.LR3);
-            mappingTableFDI2ADA.Add(ToothNums.LL2, ToothNums.LR2);
-            mappingTableFDI2ADA.Add(ToothNums.LL1, ToothNums.LR1);
-            mappingTableFDI2ADA.Add(ToothNums.LR1, ToothNums.LL1);
-            mappingTableFDI2ADA.Add(ToothNums.LR2, ToothNums.LL2);
-            mappingTableFDI2ADA.Add(ToothNums.LR3, ToothNums.LL3);
-            mappingTableFDI2ADA.Add(ToothNums.LR4, ToothNums.LL4);
-            mappingTableFDI2ADA.Add(ToothNums.LR5, ToothNums.LL5);
-            mappingTableFDI2ADA.Add(ToothNums.LR6, ToothNums.LL6);
-            mappingTableFDI2ADA.Add(ToothNums.LR7, ToothNums.LL7);
-            mappingTableFDI2ADA.Add(ToothNums.LR8, ToothNums.LL8);
+            // Upper right runs 18..11 to ADA 1..8, so FDI 11 is ADA 8 and FDI 18 is ADA 1.
+            mappingTableFDI2ADA.Add("11", "8");
+            mappingTableFDI2ADA.Add("12", "7");
+            mappingTableFDI2ADA.Add("13", "6");
+            mappingTableFDI2ADA.Add("14", "5");
+            mappingTableFDI2ADA.Add("15", "4");
+            mappingTableFDI2ADA.Add("16", "3");
+            mappingTableFDI2ADA.Add("17", "2");
+            mappingTableFDI2ADA.Add("18", "1");
+            mappingTableFDI2ADA.Add("21", "9");
+            mappingTableFDI2ADA.Add("22", "10");
+            mappingTableFDI2ADA.Add("23", "11");
+            mappingTableFDI2ADA.Add("24", "12");
+            mappingTableFDI2ADA.Add("25", "13");
+            mappingTableFDI2ADA.Add("26", "14");
+            mappingTableFDI2ADA.Add("27", "15");
+            mappingTableFDI2ADA.Add("28", "16");
+            // Lower right is ADA 25..32, counted from FDI 41 outward; lower left FDI 38..31 fills
+            // ADA 17..24.
+            mappingTableFDI2ADA.Add("41", "25");
+            mappingTableFDI2ADA.Add("42", "26");
+            mappingTableFDI2ADA.Add("43", "27");
+            mappingTableFDI2ADA.Add("44", "28");
+            mappingTableFDI2ADA.Add("45", "29");
+            mappingTableFDI2ADA.Add("46", "30");
+            mappingTableFDI2ADA.Add("47", "31");
+            mappingTableFDI2ADA.Add("48", "32");
+            mappingTableFDI2ADA.Add("31", "24");
+            mappingTableFDI2ADA.Add("32", "23");
+            mappingTableFDI2ADA.Add("33", "22");
+            mappingTableFDI2ADA.Add("34", "21");
+            mappingTableFDI2ADA.Add("35", "20");
+            mappingTableFDI2ADA.Add("36", "19");
+            mappingTableFDI2ADA.Add("37", "18");
+            mappingTableFDI2ADA.Add("38", "17");
 
             // The reverse table is built from the forward one so the two always stay inverses.
             // This needs every value to be unique, otherwise Add throws in the static constructor

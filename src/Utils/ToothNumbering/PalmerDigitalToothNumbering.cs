@@ -23,40 +23,41 @@ namespace WPFToothSelectionControlv2.Utils.ToothNumbering
             mappingTableFDI2Palmer = new Dictionary<string, string>();
             mappingTablePalmer2FDI = new Dictionary<string, string>();
 
-            // Every key and value is a ToothNums constant, and the values must be a reordering of
-            // the keys for the reverse table to build.
-            mappingTableFDI2Palmer.Add(ToothNums.UL8, ToothNums.UR8);
-            mappingTableFDI2Palmer.Add(ToothNums.UL7, ToothNums.UR7);
-            mappingTableFDI2Palmer.Add(ToothNums.UL6, ToothNums.UR6);
-            mappingTableFDI2Palmer.Add(ToothNums.UL5, ToothNums.UR5);
-            mappingTableFDI2Palmer.Add(ToothNums.UL4, ToothNums.UR4);
-            mappingTableFDI2Palmer.Add(ToothNums.UL3, ToothNums.UR3);
-            mappingTableFDI2Palmer.Add(ToothNums.UL2, ToothNums.UR2);
-            mappingTableFDI2Palmer.Add(ToothNums.UL1, ToothNums.UR1);
-            mappingTableFDI2Palmer.Add(ToothNums.UR8, ToothNums.UL8);
-            mappingTableFDI2Palmer.Add(ToothNums.UR7, ToothNums.UL7);
-            mappingTableFDI2Palmer.Add(ToothNums.UR6, ToothNums.UL6);
-            mappingTableFDI2Palmer.Add(ToothNums.UR5, ToothNums.UL5);
-            mappingTableFDI2Palmer.Add(ToothNums.UR4, ToothNums.UL4);
-            mappingTableFDI2Palmer.Add(ToothNums.UR3, ToothNums.UL3);
-            mappingTableFDI2Palmer.Add(ToothNums.UR2, ToothNums.UL2);
-            mappingTableFDI2Palmer.Add(ToothNums.UR1, ToothNums.UL1);
-            mappingTableFDI2Palmer.Add(ToothNums.LL8, ToothNums.LR8);
-            mappingTableFDI2Palmer.Add(ToothNums.LL7, ToothNums.LR7);
-            mappingTableFDI2Palmer.Add(ToothNums.LL6, ToothNums.LR6);
-            mappingTableFDI2Palmer.Add(ToothNums.LL5, ToothNums.LR5);
-            mappingTableFDI2Palmer.Add(ToothNums.LL4, ToothNums.LR4);
-            mappingTableFDI2Palmer.Add(ToothNums.LL3, ToothNums.LR3);
-            mappingTableFDI2Palmer.Add(ToothNums.LL2, ToothNums.LR2);
-            mappingTableFDI2Palmer.Add(ToothNums.LL1, ToothNums.LR1);
-            mappingTableFDI2Palmer.Add(ToothNums.LR1, ToothNums.LL1);
-            mappingTableFDI2Palmer.Add(ToothNums.LR2, ToothNums.LL2);
-            mappingTableFDI2Palmer.Add(ToothNums.LR3, ToothNums.LL3);
-            mappingTableFDI2Palmer.Add(ToothNums.LR4, ToothNums.LL4);
-            mappingTableFDI2Palmer.Add(ToothNums.LR5, ToothNums.LL5);
-            mappingTableFDI2Palmer.Add(ToothNums.LR6, ToothNums.LL6);
-            mappingTableFDI2Palmer.Add(ToothNums.LR7, ToothNums.LL7);
-            mappingTableFDI2Palmer.Add(ToothNums.LR8, ToothNums.LL8);
+            // FDI 11..18 become "1|".."8|" and 21..28 become "9|".."16|", so FDI 23 gives "11|".
+            mappingTableFDI2Palmer.Add("11", "1|");
+            mappingTableFDI2Palmer.Add("12", "2|");
+            mappingTableFDI2Palmer.Add("13", "3|");
+            mappingTableFDI2Palmer.Add("14", "4|");
+            mappingTableFDI2Palmer.Add("15", "5|");
+            mappingTableFDI2Palmer.Add("16", "6|");
+            mappingTableFDI2Palmer.Add("17", "7|");
+            mappingTableFDI2Palmer.Add("18", "8|");
+            mappingTableFDI2Palmer.Add("21", "9|");
+            mappingTableFDI2Palmer.Add("22", "10|");
+            mappingTableFDI2Palmer.Add("23", "11|");
+            mappingTableFDI2Palmer.Add("24", "12|");
+            mappingTableFDI2Palmer.Add("25", "13|");
+            mappingTableFDI2Palmer.Add("26", "14|");
+            mappingTableFDI2Palmer.Add("27", "15|");
+            mappingTableFDI2Palmer.Add("28", "16|");
+            // The lower arch lists quadrant 4 before quadrant 3: FDI 41 gives "17|" and FDI 31
+            // gives "25|".
+            mappingTableFDI2Palmer.Add("41", "17|");
+            mappingTableFDI2Palmer.Add("42", "18|");
+            mappingTableFDI2Palmer.Add("43", "19|");
+            mappingTableFDI2Palmer.Add("44", "20|");
+            mappingTableFDI2Palmer.Add("45", "21|");
+            mappingTableFDI2Palmer.Add("46", "22|");
+            mappingTableFDI2Palmer.Add("47", "23|");
+            mappingTableFDI2Palmer.Add("48", "24|");
+            mappingTableFDI2Palmer.Add("31", "25|");
+            mappingTableFDI2Palmer.Add("32", "26|");
+            mappingTableFDI2Palmer.Add("33", "27|");
+            mappingTableFDI2Palmer.Add("34", "28|");
+            mappingTableFDI2Palmer.Add("35", "29|");
+            mappingTableFDI2Palmer.Add("36", "30|");
+            mappingTableFDI2Palmer.Add("37", "31|");
+            mappingTableFDI2Palmer.Add("38", "32|");
 
             // The reverse table is derived from the forward one so they cannot drift apart. A
             // duplicate value would make Add throw here and leave the type unusable with
