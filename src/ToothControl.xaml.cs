@@ -277,9 +277,15 @@ namespace WPFToothSelectionControlv2
 
             if (_imageOutdated)
             {
-                toothImage.Source = _highlightColor == Colors.Black
-                    ? ImageProvider.GetToothImage(this.ToothId)
-                    : ImageHelper.ToBitmapSource(BitmapFilter.Color(this.OriginalImage, _highlightColor));
+                if (_highlightColor == Colors.Black)
+                {
+                    toothImage.Source = ImageProvider.GetToothImage(this.ToothId);
+                }
+                else
+                {
+                    using (System.Drawing.Bitmap tinted = BitmapFilter.Color(this.OriginalImage, _highlightColor))
+                        toothImage.Source = ImageHelper.ToBitmapSource(tinted);
+                }
                 _imageOutdated = false;
             }
 

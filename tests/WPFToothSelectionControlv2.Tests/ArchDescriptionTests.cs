@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using WPFToothSelectionControlv2.Utils;
+using Xunit;
+
+namespace WPFToothSelectionControlv2.Tests
+{
+    public class ArchDescriptionTests
+    {
+        private static ArchDescription LoadShipped()
+        {
+            return ArchDescription.Load(Path.Combine(AppContext.BaseDirectory, "ArchonWPF.xml"));
+        }
+
+        [Fact]
+        public void TheShippedLayoutPlacesEveryToothInsideItsJaw()
+        {
+            ArchDescription arch = LoadShipped();
+
+            Assert.True(arch.ToothLabelFontSize > 0);
+            Assert.True(arch.ToothLabelOutlineThickness > 0);
+            for (int quadrant = 1; quadrant <= 4; quadrant++)
+            {
+                bool upper = quadrant <= 2;
+                double width = upper ? arch.UpperJawWidth : arch.LowerJawWidth;
+                double height = upper ? arch.UpperJawHeight : arch.LowerJawHeight;
+                for (int position = 1; position <= 8; position++)
+                {
+                    ToothControlData tooth = arch[$"{quadrant}{position}"];
+                    // (0,0) would mean "keep the XAML layout", which has none.
+                    Assert.False(tooth.Left == 0 && tooth.Top == 0);
+                    Assert.True(tooth.ToothWidth > 0 && tooth.ToothHeight > 0);
+                    Assert.True(tooth.Left >= 0 && tooth.Left + tooth.ToothWidth <= width);
+                    Assert.True(tooth.Top >= 0 && tooth.Top + tooth.ToothHeight <= height);
+                    // Quadrants 1 and 4 stand on the viewer's left of the midline.
+                    bool left = quadrant == 1 || quadrant == 4;
+                    Assert.Equal(left, tooth.Left + tooth.ToothWidth / 2 < width / 2);
+                    Assert.NotNull(tooth.LabelPosition);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheShippedLayoutPlacesEveryConnectorBetweenItsTeeth()
+        {
+            ArchDescription arch = LoadShipped();
+
+            foreach (string id in new[] { "11", "12", "18", "22", "28", "32", "38", "41", "42", "48" })
+            {
+                ConnectorInfo connector = arch.GetConnector(id);
+                Assert.NotNull(connector);
+                Assert.False(connector.Left == 0 && connector.Top == 0);
+            }
+            Assert.Equal(30, arch.ConnectorInfos.Count);
+            // 21 and 31 share the centre connector that 11 and 41 place.
+            Assert.Null(arch.GetConnector("21"));
+            Assert.Null(arch.GetConnector("31"));
+        }
+
+        [Fact]
+        public void ASavedDescriptionLoadsWithItsLookups()
+        {
+            var arch = new ArchDescription
+            {
+                ToothInfos = new List<ToothControlData> { new ToothControlData { ToothId = "11", Left = 5, Top = 7, ToothWidth = 40 } },
+                ConnectorInfos = new List<ConnectorInfo> { new ConnectorInfo { Id = "11", Position = new CoordinateXY(3, 4) } },
+                UpperJawWidth = 100,
+            };
+            string file = Path.GetTempFileName();
+            try
+            {
+                arch.SaveToFile(file);
+                ArchDescription loaded = ArchDescription.Load(file);
+
+                Assert.Equal(5, loaded["11"].Left);
+                Assert.Equal(7, loaded["11"].Top);
+                Assert.Equal(40, loaded["11"].ToothWidth);
+                Assert.Equal(4, loaded.GetConnector("11").Top);
+                Assert.Equal(100, loaded.UpperJawWidth);
+                Assert.Throws<KeyNotFoundException>(() => loaded["12"]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ADuplicateToothIdFailsTheLoad()
+        {
+            string xml = "<ArchDescription><ToothInfos>" +
+                "<ToothControlData><ToothId>11</ToothId></ToothControlData>" +
+                "<ToothControlData><ToothId>11</ToothId></ToothControlData>" +
+                "</ToothInfos></ArchDescription>";
+
+            using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)))
+                Assert.Throws<ArgumentException>(() => ArchDescription.Load(stream));
+        }
+
+        [Fact]
+        public void SavingToAMissingFolderIsOnlyReported()
+        {
+            var arch = new ArchDescription();
+
+            arch.SaveToFile(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "arch.xml"));
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace WPFToothSelectionControlv2.Tests
+{
+    public class DongleTests
+    {
+        [Fact]
+        public void SerialHexWritesAndParsesTheId()
+        {
+            var dongle = new Dongle { Id = 0x1A2B3C };
+            Assert.Equal("1A2B3C", dongle.SerialHex);
+
+            dongle.SerialHex = "ff";
+            Assert.Equal(255u, dongle.Id);
+            dongle.SerialHex = "not hex";
+            Assert.Equal(0u, dongle.Id);
+        }
+
+        [Fact]
+        public void ExtendedSerialHexIsSerialRotatedCustomerAndCheck()
+        {
+            Assert.Equal("", Dongle.NoDongle.ExtendedSerialHex);
+
+            var basic = new Dongle { Id = 0x12345, UserId = 10, BuildDongleType = 2 };
+            var green = new Dongle { Id = 0x12345, UserId = 10, BuildDongleType = 7 };
+            string[] parts = basic.ExtendedSerialHex.Split('-');
+
+            Assert.Equal(3, parts.Length);
+            Assert.Equal("12345", parts[0]);
+            Assert.Equal(4, parts[1].Length);
+            Assert.Equal(8, parts[2].Length);
+            // The branded type keys the check part only.
+            string[] greenParts = green.ExtendedSerialHex.Split('-');
+            Assert.Equal(parts[1], greenParts[1]);
+            Assert.NotEqual(parts[2], greenParts[2]);
+        }
+
+        [Fact]
+        public void BrandedTypeFollowsThePriceSpecials()
+        {
+            // 11.0 original dongle, hardware build, without CAD by customer id: 2 -> 7 -> 17 -> 117.
+            Assert.Equal(117, new Dongle { UserId = 1045, BuildDongleType = 2, DongleVersion = 0x10300 }.DongleTypeWithBranding);
+            // The +100 of a NO-CAD type is kept through the reset to 7.
+            Assert.Equal(107, new Dongle { UserId = 45, BuildDongleType = 102 }.DongleTypeWithBranding);
+            // Old QP dongles step up by one; outside the special ranges nothing changes.
+            Assert.Equal(9, new Dongle { UserId = 60, BuildDongleType = 8 }.DongleTypeWithBranding);
+            Assert.Equal(8, new Dongle { UserId = 50, BuildDongleType = 8 }.DongleTypeWithBranding);
+            // UserIdOriginal wins over UserId.
+            Assert.Equal(102, new Dongle { UserId = 10, UserIdOriginal = 23, BuildDongleType = 2 }.DongleTypeWithBranding);
+        }
+
+        [Fact]
+        public void ColourFollowsTheBrandedType()
+        {
+            Assert.Equal("Green", new Dongle { UserId = 1045, BuildDongleType = 2, DongleVersion = 0x10300 }.DongleColor);
+            Assert.Equal("Yellow", new Dongle { UserId = 10, BuildDongleType = 3 }.DongleColor);
+            Assert.Equal("Blue", new Dongle { UserId = 10, BuildDongleType = 18 }.DongleColor);
+            Assert.Equal("Orange", new Dongle { UserId = 10, BuildDongleType = 19 }.DongleColor);
+            Assert.Equal("Blue", new Dongle { UserId = 10, BuildDongleType = 0 }.DongleColor);
+        }
+
+        [Fact]
+        public void ModuleMaskTakesOnlyIdsZeroTo63()
+        {
+            var dongle = new Dongle { ActivatedModules = new List<int> { 0, 3, 63, 64, -1 } };
+
+            Assert.Equal(1UL | (1UL << 3) | (1UL << 63), dongle.ActivatedModules64HardwareDongleOnly);
+            Assert.Equal(0UL, Dongle.NoDongle.ActivatedModules64HardwareDongleOnly);
+        }
+
+        [Fact]
+        public void IsSameComparesIdRawUserAndVersion()
+        {
+            var dongle = new Dongle { Id = 7, UserIdRaw = 1051, UserId = 51, DongleVersion = 768 };
+
+            Assert.True(dongle.IsSame(new Dongle { Id = 7, UserIdRaw = 1051, UserId = 2, DongleVersion = 768 }));
+            Assert.False(dongle.IsSame(new Dongle { Id = 7, UserIdRaw = 1051, DongleVersion = 769 }));
+            Assert.False(dongle.IsSame(new Dongle { Id = 7, UserIdRaw = 51, DongleVersion = 768 }));
+            Assert.False(dongle.IsSame(null));
+        }
+
+        [Fact]
+        public void CdIsTheUppercaseSha256OfTheIdInBraces()
+        {
+            Assert.Equal("8559FC1BF2C8EDAA685D662D74732E84037A4424B00BE43018729586981616E6", DongleUtils.CalculateCD(5));
+            Assert.Equal(DongleUtils.CalculateCD(5), new Dongle { Id = 5 }.CD);
+        }
+    }
+}
