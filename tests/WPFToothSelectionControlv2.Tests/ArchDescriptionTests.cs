@@ -46,16 +46,26 @@ namespace WPFToothSelectionControlv2.Tests
         {
             ArchDescription arch = LoadShipped();
 
-            foreach (string id in new[] { "11", "12", "18", "22", "28", "32", "38", "41", "42", "48" })
+            foreach (int quadrant in new[] { 1, 2, 3, 4 })
             {
-                ConnectorInfo connector = arch.GetConnector(id);
-                Assert.NotNull(connector);
-                Assert.False(connector.Left == 0 && connector.Top == 0);
+                for (int position = 1; position <= 8; position++)
+                {
+                    string id = $"{quadrant}{position}";
+                    // 21 and 31 share the centre connector that 11 and 41 place.
+                    if (id == "21" || id == "31")
+                    {
+                        Assert.Null(arch.GetConnector(id));
+                        continue;
+                    }
+                    string mesial = position > 1 ? $"{quadrant}{position - 1}" : quadrant == 1 ? "21" : "31";
+                    ToothControlData tooth = arch[id], neighbour = arch[mesial];
+                    ConnectorInfo connector = arch.GetConnector(id);
+
+                    Assert.NotNull(connector);
+                    Assert.InRange(connector.Left, Math.Min(tooth.Left, neighbour.Left), Math.Max(tooth.Left + tooth.ToothWidth, neighbour.Left + neighbour.ToothWidth));
+                    Assert.InRange(connector.Top, Math.Min(tooth.Top, neighbour.Top), Math.Max(tooth.Top + tooth.ToothHeight, neighbour.Top + neighbour.ToothHeight));
+                }
             }
-            Assert.Equal(30, arch.ConnectorInfos.Count);
-            // 21 and 31 share the centre connector that 11 and 41 place.
-            Assert.Null(arch.GetConnector("21"));
-            Assert.Null(arch.GetConnector("31"));
         }
 
         [Fact]
