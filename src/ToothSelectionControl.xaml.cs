@@ -33,7 +33,7 @@ namespace WPFToothSelectionControlv2;
 /// In order to find a tooth any of ToothSelectionControl or ToothControl may be used, on ToothSelectionControl there is
 /// a direct mapping to ToothControl[string]
 /// </summary>
-public partial class ToothSelectionControl : UserControl, IDisposable
+public partial class ToothSelectionControl : UserControl, IDisposable, INotifyPropertyChanged
 {
     public static readonly Brush DEFAULT_BRUSH_FOR_TOOTH_LABEL = new SolidColorBrush(Colors.White);
 
@@ -44,6 +44,11 @@ public partial class ToothSelectionControl : UserControl, IDisposable
     public event ToothMouseDownHandler ToothMouseDown;
     public event ToothMouseUpHandler ToothMouseUp;
     public event ConnectorClickedHandler ConnectorClicked;
+
+    /// <summary>
+    /// Raised for RequieredWidth and RequieredHeight, which the inner grid of the XAML binds to.
+    /// </summary>
+    public event PropertyChangedEventHandler PropertyChanged;
 
     #endregion
 
@@ -868,6 +873,10 @@ public partial class ToothSelectionControl : UserControl, IDisposable
     /// </summary>
     private void DoUpdateLegend()
     {
+        // Every change of what RequieredWidth and RequieredHeight count runs through here.
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(RequieredWidth)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(RequieredHeight)));
+
         this.LegendItems.Clear();
         this.legendContainer.Padding = new Thickness(0);
 
@@ -968,6 +977,8 @@ public partial class ToothSelectionControl : UserControl, IDisposable
                 TextBackgroundColor, LegendTextColor,
                 layoutInfo.FontSize, LegendBorderThickness,
                 fontFamily);
+            item.MarkerBorderBrush = new SolidColorBrush(LegendBorderColor);
+            item.TextStrokeThickness = LegendTextBorderThickness;
 
             this.LegendItems.Add(item);
         }
@@ -995,6 +1006,9 @@ public partial class ToothSelectionControl : UserControl, IDisposable
     {
         _upperJaw.ResetToDefault();
         _lowerJaw.ResetToDefault();
+        _upperJaw.ClearSelection();
+        _lowerJaw.ClearSelection();
+        SelectedTooth = 0;
 
         // Counts are wiped here only when unused entries are hidden. With ShowUnusedLegends on,
         // every entry is listed regardless of the counts.
@@ -1855,9 +1869,10 @@ public partial class ToothSelectionControl : UserControl, IDisposable
 
         if (orientation == JawAlignmentType.Horizontal)
         {
-            this.jawContainer.ColumnDefinitions.Add(new ColumnDefinition());
-            this.jawContainer.ColumnDefinitions.Add(new ColumnDefinition());
-            this.jawContainer.ColumnDefinitions.Add(new ColumnDefinition());
+            // Auto tracks: a collapsed jaw or legend takes no room and a shown one its own size.
+            this.jawContainer.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            this.jawContainer.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            this.jawContainer.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
             Grid.SetColumn(_upperJaw, 0);
             Grid.SetColumn(_lowerJaw, 1);
@@ -1865,8 +1880,8 @@ public partial class ToothSelectionControl : UserControl, IDisposable
         }
         else
         {
-            this.jawContainer.RowDefinitions.Add(new RowDefinition());
-            this.jawContainer.RowDefinitions.Add(new RowDefinition());
+            this.jawContainer.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            this.jawContainer.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
             Grid.SetRow(_upperJaw, 0);
             Grid.SetRow(_lowerJaw, 1);
