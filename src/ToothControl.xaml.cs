@@ -351,6 +351,8 @@ namespace WPFToothSelectionControlv2
             _pressed = false;
             ReleaseMouseCapture();
             DragDrop.DoDragDrop(this, new DataObject(typeof(ToothControl), this), DragDropEffects.Copy);
+            // DoDragDrop takes the button's release, so the jaw's release handling never sees it.
+            this.Jaw?.tc_MouseLeftButtonUp(this, null);
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
