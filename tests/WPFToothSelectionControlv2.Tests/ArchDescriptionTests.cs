@@ -8,15 +8,10 @@ namespace WPFToothSelectionControlv2.Tests
 {
     public class ArchDescriptionTests
     {
-        private static ArchDescription LoadShipped()
-        {
-            return ArchDescription.Load(Path.Combine(AppContext.BaseDirectory, "ArchonWPF.xml"));
-        }
-
         [Fact]
-        public void TheShippedLayoutPlacesEveryToothInsideItsJaw()
+        public void TheShippedLayoutPlacesEveryToothInsideItsJawAndEveryConnectorBetweenItsTeeth()
         {
-            ArchDescription arch = LoadShipped();
+            ArchDescription arch = ArchDescription.Load(Path.Combine(AppContext.BaseDirectory, "ArchonWPF.xml"));
 
             Assert.True(arch.ToothLabelFontSize > 0);
             Assert.True(arch.ToothLabelOutlineThickness > 0);
@@ -27,7 +22,8 @@ namespace WPFToothSelectionControlv2.Tests
                 double height = upper ? arch.UpperJawHeight : arch.LowerJawHeight;
                 for (int position = 1; position <= 8; position++)
                 {
-                    ToothControlData tooth = arch[$"{quadrant}{position}"];
+                    string id = $"{quadrant}{position}";
+                    ToothControlData tooth = arch[id];
                     // (0,0) would mean "keep the XAML layout", which has none.
                     Assert.False(tooth.Left == 0 && tooth.Top == 0);
                     Assert.True(tooth.ToothWidth > 0 && tooth.ToothHeight > 0);
@@ -37,20 +33,7 @@ namespace WPFToothSelectionControlv2.Tests
                     bool left = quadrant == 1 || quadrant == 4;
                     Assert.Equal(left, tooth.Left + tooth.ToothWidth / 2 < width / 2);
                     Assert.NotNull(tooth.LabelPosition);
-                }
-            }
-        }
 
-        [Fact]
-        public void TheShippedLayoutPlacesEveryConnectorBetweenItsTeeth()
-        {
-            ArchDescription arch = LoadShipped();
-
-            foreach (int quadrant in new[] { 1, 2, 3, 4 })
-            {
-                for (int position = 1; position <= 8; position++)
-                {
-                    string id = $"{quadrant}{position}";
                     // 21 and 31 share the centre connector that 11 and 41 place.
                     if (id == "21" || id == "31")
                     {
@@ -58,7 +41,7 @@ namespace WPFToothSelectionControlv2.Tests
                         continue;
                     }
                     string mesial = position > 1 ? $"{quadrant}{position - 1}" : quadrant == 1 ? "21" : "31";
-                    ToothControlData tooth = arch[id], neighbour = arch[mesial];
+                    ToothControlData neighbour = arch[mesial];
                     ConnectorInfo connector = arch.GetConnector(id);
 
                     Assert.NotNull(connector);

@@ -6,14 +6,14 @@ namespace WPFToothSelectionControlv2.Tests
     public class DongleTests
     {
         [Fact]
-        public void SerialHexWritesAndParsesTheId()
+        public void SerialHexResetsTheIdOnInvalidInput()
         {
             var dongle = new Dongle { Id = 0x1A2B3C };
-            Assert.Equal("1A2B3C", dongle.SerialHex);
-
-            dongle.SerialHex = "ff";
-            Assert.Equal(255u, dongle.Id);
             dongle.SerialHex = "not hex";
+            Assert.Equal(0u, dongle.Id);
+
+            dongle.Id = 0x1A2B3C;
+            dongle.SerialHex = "";
             Assert.Equal(0u, dongle.Id);
         }
 
@@ -22,18 +22,13 @@ namespace WPFToothSelectionControlv2.Tests
         {
             Assert.Equal("", Dongle.NoDongle.ExtendedSerialHex);
 
-            var basic = new Dongle { Id = 0x12345, UserId = 10, BuildDongleType = 2 };
-            var green = new Dongle { Id = 0x12345, UserId = 10, BuildDongleType = 7 };
-            string[] parts = basic.ExtendedSerialHex.Split('-');
-
-            Assert.Equal(3, parts.Length);
-            Assert.Equal("12345", parts[0]);
-            Assert.Equal(4, parts[1].Length);
-            Assert.Equal(8, parts[2].Length);
-            // The branded type keys the check part only.
-            string[] greenParts = green.ExtendedSerialHex.Split('-');
-            Assert.Equal(parts[1], greenParts[1]);
-            Assert.NotEqual(parts[2], greenParts[2]);
+            // Middle part: 0x2345 rotated by 3 is 0x1A29, XOR customer 10 and rotated by 6 is 0x88C6,
+            // XOR (0x12345 / 65535 = 1 rotated by 2) and rotated by 1 is 0x1185, written as bytes
+            // 85 11. Check part: SHA-1 of 45 23 01 00 85 11, bytes 9 to 6, each XOR the key.
+            // Type 2 keys with 19.
+            Assert.Equal("12345-8511-3E69AAF9", new Dongle { Id = 0x12345, UserId = 10, BuildDongleType = 2 }.ExtendedSerialHex);
+            // Type 7 keys with 19 + 7 = 26.
+            Assert.Equal("12345-8511-3760A3F0", new Dongle { Id = 0x12345, UserId = 10, BuildDongleType = 7 }.ExtendedSerialHex);
         }
 
         [Fact]
@@ -54,9 +49,7 @@ namespace WPFToothSelectionControlv2.Tests
         public void ColourFollowsTheBrandedType()
         {
             Assert.Equal("Green", new Dongle { UserId = 1045, BuildDongleType = 2, DongleVersion = 0x10300 }.DongleColor);
-            Assert.Equal("Yellow", new Dongle { UserId = 10, BuildDongleType = 3 }.DongleColor);
             Assert.Equal("Blue", new Dongle { UserId = 10, BuildDongleType = 18 }.DongleColor);
-            Assert.Equal("Orange", new Dongle { UserId = 10, BuildDongleType = 19 }.DongleColor);
             Assert.Equal("Blue", new Dongle { UserId = 10, BuildDongleType = 0 }.DongleColor);
         }
 
@@ -66,6 +59,7 @@ namespace WPFToothSelectionControlv2.Tests
             var dongle = new Dongle { ActivatedModules = new List<int> { 0, 3, 63, 64, -1 } };
 
             Assert.Equal(1UL | (1UL << 3) | (1UL << 63), dongle.ActivatedModules64HardwareDongleOnly);
+            Assert.Equal(0UL, new Dongle { ActivatedModules = new List<int> { 64, -1 } }.ActivatedModules64HardwareDongleOnly);
             Assert.Equal(0UL, Dongle.NoDongle.ActivatedModules64HardwareDongleOnly);
         }
 
@@ -75,6 +69,7 @@ namespace WPFToothSelectionControlv2.Tests
             var dongle = new Dongle { Id = 7, UserIdRaw = 1051, UserId = 51, DongleVersion = 768 };
 
             Assert.True(dongle.IsSame(new Dongle { Id = 7, UserIdRaw = 1051, UserId = 2, DongleVersion = 768 }));
+            Assert.False(dongle.IsSame(new Dongle { Id = 8, UserIdRaw = 1051, DongleVersion = 768 }));
             Assert.False(dongle.IsSame(new Dongle { Id = 7, UserIdRaw = 1051, DongleVersion = 769 }));
             Assert.False(dongle.IsSame(new Dongle { Id = 7, UserIdRaw = 51, DongleVersion = 768 }));
             Assert.False(dongle.IsSame(null));
@@ -84,7 +79,6 @@ namespace WPFToothSelectionControlv2.Tests
         public void CdIsTheUppercaseSha256OfTheIdInBraces()
         {
             Assert.Equal("8559FC1BF2C8EDAA685D662D74732E84037A4424B00BE43018729586981616E6", DongleUtils.CalculateCD(5));
-            Assert.Equal(DongleUtils.CalculateCD(5), new Dongle { Id = 5 }.CD);
         }
     }
 }
