@@ -383,8 +383,8 @@ namespace WPFToothSelectionControlv2
                     this[i.ToString()].Clicked = false;
                 }
                 _selectedTeeth.Clear();
-                SelectedTeethChanged?.Invoke(this, EventArgs.Empty);
                 _selectedTooth = 0; // none
+                SelectedTeethChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -660,7 +660,7 @@ namespace WPFToothSelectionControlv2
 
             bool isChecked = connector.IsChecked.HasValue ? connector.IsChecked.Value : false;
             ConnectorEventArgs ce = null;
-            if (connectorName == "Connector1112")
+            if (connectorName == "connCenter")
             {
                 CenterLeft.SetConnectorSelectionState(isChecked);
                 CenterRight.SetConnectorSelectionState(isChecked);
@@ -669,11 +669,10 @@ namespace WPFToothSelectionControlv2
             else
             {
                 int firstToothDigit = Convert.ToInt32(connectorName[8].ToString());
-                // Connector names follow the pattern "ConnectorXX_YY": index 8 is the first digit
-                // of the first tooth, and index 10 is the second digit of the second tooth,
-                // skipping the underscore at 9 and its first digit at 11. For "Connector12_13"
+                // Connector names follow the pattern "toothCon{q}_{p}": index 8 is the quadrant
+                // and index 10 the position, skipping the underscore at 9. For "toothCon1_3"
                 // this reads 1 and 3, so the tooth is 13.
-                int secondToothDigit = Convert.ToInt32(connectorName[10].ToString()); //don't read Connector12(_12)
+                int secondToothDigit = Convert.ToInt32(connectorName[10].ToString());
                 ToothControl t = GetToothById(string.Format("{0}{1}", firstToothDigit, secondToothDigit));
                 if (t == null)
                     throw new IndexOutOfRangeException("Connector was not instantiated properly and the name didn't parse the tooth numbers properly.");
@@ -867,6 +866,7 @@ namespace WPFToothSelectionControlv2
                 if (l != null)
                     l.LabelBorderColor = ToothSelectionControl.DEFAULT_BRUSH_FOR_TOOTH_LABEL;
             }
+            _toothLabelBorderBrush = null;
 
             ClearConnectorsToolTip();
         }
@@ -880,7 +880,7 @@ namespace WPFToothSelectionControlv2
             ToothControl toothControl = GetToothById(toothId);
             double x = Canvas.GetLeft(toothControl);
             double y = Canvas.GetTop(toothControl);
-            UserControl userControl = toothControl.FindName("numberOverlay_" + toothId) as UserControl;
+            UserControl userControl = FindName("l" + toothId) as UserControl;
             double labelX = ToothControl.GetLabelLeft(userControl);
             double labelY = ToothControl.GetLabelTop(userControl);
             bool collapsed = false;
@@ -889,6 +889,7 @@ namespace WPFToothSelectionControlv2
             if (userControl.Visibility == Visibility.Collapsed)
             {
                 userControl.Visibility = Visibility.Hidden;
+                userControl.UpdateLayout();
                 collapsed = true;
             }
             // The centre is the tooth's canvas position, plus the label's offset inside the tooth,
@@ -927,7 +928,7 @@ namespace WPFToothSelectionControlv2
 
         public ToothLabel GetToothLabelByToothId(string toothId)
         {
-            return (ToothLabel)FindName("numberOverlay_" + toothId);
+            return (ToothLabel)FindName("l" + toothId);
         }
         #endregion
         #region DISPOSABLE

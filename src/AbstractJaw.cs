@@ -254,8 +254,8 @@ namespace WPFToothSelectionControlv2
                this[select_tooth + ""].Clicked = false;
             }
             _selectedTeeth.Clear();
-            SelectedTeethChanged?.Invoke(this, new EventArgs());
             _selectedTooth = 0;
+            SelectedTeethChanged?.Invoke(this, new EventArgs());
          }
       }
       private bool _clickAllowed = true;
@@ -808,6 +808,7 @@ namespace WPFToothSelectionControlv2
                     tl.LabelBorderColor = ToothSelectionControl.DEFAULT_BRUSH_FOR_TOOTH_LABEL;
                 }
             }
+            _toothLabelBorderBrush = null;
             this.ClearConnectorsToolTip();
         }
 
@@ -842,6 +843,7 @@ namespace WPFToothSelectionControlv2
             if (lbl.Visibility == System.Windows.Visibility.Collapsed)
             {
                 lbl.Visibility = System.Windows.Visibility.Hidden;
+                lbl.UpdateLayout();
                 setCollapsedAgain = true;
             }
 

@@ -553,7 +553,6 @@ namespace WPFToothSelectionControlv2
             heightFactor = accHeight / RequieredHeight;
 
             AbstractJaw jaw = null;
-            double subtractingHeight = 0;
             // Only ids whose first digit is 1 to 4 are placed. Any other id returns the point
             // (0,0).
             if (toothId.StartsWith("1") || toothId.StartsWith("2"))
@@ -563,9 +562,6 @@ namespace WPFToothSelectionControlv2
             else if (toothId.StartsWith("3") || toothId.StartsWith("4"))
             {
                 jaw = _lowerJaw;
-                // Lower-jaw tooth positions are relative to that jaw. Adding its height moves them
-                // below the upper jaw before scaling.
-                subtractingHeight = jaw.ActualHeight;
             }
             else
             {
@@ -580,9 +576,8 @@ namespace WPFToothSelectionControlv2
 
             Point referencePoint = jaw.GetMiddlePointOfTooth(toothId);
             referencePoint.X = referencePoint.X * widthFactor + jawOffsetx;
-            // Y is not shifted by jawOffsety. It relies on subtractingHeight, unlike X, which adds
-            // the translated jaw offset.
-            referencePoint.Y = (referencePoint.Y + subtractingHeight) * heightFactor;
+            // Tooth positions are relative to their jaw, so Y, like X, adds the translated jaw offset.
+            referencePoint.Y = referencePoint.Y * heightFactor + jawOffsety;
             return referencePoint;
         }
 
@@ -908,12 +903,13 @@ namespace WPFToothSelectionControlv2
             else
             {
                 // When only used legends are shown, an entry is taken only if some tooth currently
-                // carries its key, matched against the raw key before sanitising.
+                // carries its key, matched against the raw key before sanitising. Texts that
+                // become equal after sanitising keep only their first colour.
                 foreach (KeyValuePair<String, Color> item in _legend.LegendPair)
                 {
                     if (_usedColorKeys.ContainsKey(item.Key))
                     {
-                        legendsToUse.Add(SanitizeLegendText(item.Key), item.Value);
+                        legendsToUse.TryAdd(SanitizeLegendText(item.Key), item.Value);
                     }
                 }
             }
@@ -1792,7 +1788,7 @@ namespace WPFToothSelectionControlv2
                     left = (double)lowerAnchorLeft.X;
                     top = 0d;
                     width = lowerAnchorRight.X - lowerAnchorLeft.X;
-                    height = _lowerJaw.Height - lowerAnchorLeft.Y;
+                    height = lowerAnchorLeft.Y;
                 }
 
                 this.legendContainer.Width = width;
@@ -1807,8 +1803,8 @@ namespace WPFToothSelectionControlv2
         {
             if (text == null) return null;
             // Line breaks are removed so the text fits on one legend line. Different keys can then
-            // become equal, which the show-all branch of DoUpdateLegend handles.
-            return text.Replace("\n", "").Replace("\r\n", "");
+            // become equal, which both branches of DoUpdateLegend handle.
+            return text.Replace("\r\n", "").Replace("\n", "");
         }
     }
 }

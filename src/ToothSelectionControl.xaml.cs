@@ -414,8 +414,6 @@ public partial class ToothSelectionControl : UserControl, IDisposable, INotifyPr
         scallingX = currentWidth / this.RequieredWidth;
         scallingY = currentHeight / this.RequieredHeight;
 
-        var scrollOffset = 0.0;
-
         AbstractJaw jawContainingTooth = null;
         if (toothId.StartsWith(ArchDescriptorProvider.GetInstance().ToothIdPrefixUpperLeft) ||
             toothId.StartsWith(ArchDescriptorProvider.GetInstance().ToothIdPrefixUpperRight))
@@ -426,7 +424,6 @@ public partial class ToothSelectionControl : UserControl, IDisposable, INotifyPr
                  toothId.StartsWith(ArchDescriptorProvider.GetInstance().ToothIdPrefixLowerRight))
         {
             jawContainingTooth = _lowerJaw;
-            scrollOffset = jawContainingTooth.ActualHeight;
         }
         else
         {
@@ -440,12 +437,11 @@ public partial class ToothSelectionControl : UserControl, IDisposable, INotifyPr
 
         Point scaledMidPoint = jawContainingTooth.GetMiddlePointOfTooth(toothId);
 
-        // X is scaled first and then shifted by the jaw's origin, which TranslatePoint already
-        // gives in viewbox coordinates. For the lower jaw, Y has the jaw's own ActualHeight added
-        // before scaling. Example: a lower tooth at Y 200 in a jaw 1932 high, with scallingY 0.5,
-        // ends at (200 + 1932) * 0.5 = 1066.
+        // X and Y are scaled first and then shifted by the jaw's origin, which TranslatePoint
+        // already gives in viewbox coordinates. Example: a lower tooth at Y 200 in a jaw whose
+        // origin is at Y 966, with scallingY 0.5, ends at 200 * 0.5 + 966 = 1066.
         scaledMidPoint.X = (scaledMidPoint.X * scallingX) + jawX;
-        scaledMidPoint.Y = (scaledMidPoint.Y + scrollOffset) * scallingY;
+        scaledMidPoint.Y = (scaledMidPoint.Y * scallingY) + jawY;
 
         return scaledMidPoint;
     }
@@ -709,7 +705,7 @@ public partial class ToothSelectionControl : UserControl, IDisposable, INotifyPr
         _lowerJaw.SelectedTeethChanged += OnSelectedTeethChanged;
 
         _legend = new Legend();
-        LegendTextColor = ConfigBase.ColorParams.GetColorWPFFromXamlOrConfig("legendFill", "Black");
+        LegendTextColor = ConfigBase.ColorParams.GetColorWPFFromXamlOrConfig("legendText", "Black");
         this.DentalNotation = DentalNotation.FDI_Alternative;
 
         _upperJaw.ToothColorKeyChanged += ToothColorKeyChangedListener;
@@ -948,13 +944,13 @@ public partial class ToothSelectionControl : UserControl, IDisposable, INotifyPr
         else
         {
             // Filtering matches the raw legend key against the used-key counts, before any
-            // sanitizing.
+            // sanitizing. Of keys that sanitize to the same text, the first keeps its color.
             Dictionary<string, int> ck = this._usedColorKeys;
             foreach (var pair in this._legend.LegendPair)
             {
                 if (ck.ContainsKey(pair.Key))
                 {
-                    pairsToShow.Add(SanitizeLegendText(pair.Key), pair.Value);
+                    pairsToShow.TryAdd(SanitizeLegendText(pair.Key), pair.Value);
                 }
             }
         }
@@ -1932,11 +1928,12 @@ public partial class ToothSelectionControl : UserControl, IDisposable, INotifyPr
             else
             {
                 left = lLL.X;
-                // In lower-only mode the legend is placed at the top of the container.
+                // In lower-only mode the legend runs from the top of the container down to the
+                // anchor at the bottom of tooth 47.
                 top = 0;
 
                 width = rLL.X - lLL.X;
-                height = _lowerJaw.Height - lLL.Y;
+                height = lLL.Y;
             }
 
             this.legendContainer.Width = width;
